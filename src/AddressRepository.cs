@@ -38,13 +38,19 @@ namespace Proxy.ResolveModule
         {
             // An offline announcement for an address that was never announced online, or has
             // already been removed, changes nothing.
-            if (!_dictionary.ContainsKey(endpointDiscoveryMetadata.Address))
+            if (!_dictionary.TryGetValue(endpointDiscoveryMetadata.Address, out var endpoints))
             {
                 return;
             }
 
-            var endpointCollection = _dictionary[endpointDiscoveryMetadata.Address] as IProducerConsumerCollection<EndpointDiscoveryMetadata>;
-            endpointCollection.TryTake(out endpointDiscoveryMetadata);
+            var endpointCollection = endpoints as IProducerConsumerCollection<EndpointDiscoveryMetadata>;
+            // Endpoints are taken up to the one that went offline, and the others are put back.
+            var others = new List<EndpointDiscoveryMetadata>();
+            while (endpointCollection.TryTake(out var endpoint) && !_extensionsPredicate(endpoint.Extensions, endpointDiscoveryMetadata.Extensions))
+            {
+                others.Add(endpoint);
+            }
+            others.ForEach(other => endpointCollection.TryAdd(other));
             // The address entry is removed once its collection is empty, so resolve requests stop
             // finding it.
             if (endpointCollection.Count == 0)
@@ -59,7 +65,7 @@ namespace Proxy.ResolveModule
 
             // For an unknown address the task completes with a null result instead of waiting out
             // the duration.
-            if (!_dictionary.ContainsKey(resolveCriteria.Address))
+            if (!_dictionary.TryGetValue(resolveCriteria.Address, out var endpoints))
             {
                 return
                     Task.Factory.StartNew(() => default(EndpointDiscoveryMetadata));
@@ -69,12 +75,13 @@ namespace Proxy.ResolveModule
             // predicate completes the task, and nothing is taken once the resolve duration has
             // elapsed.
             return
-                _dictionary[resolveCriteria.Address]
+                endpoints
                 .ToObservable()
                 .ObserveOn(Scheduler.NewThread)
                 .TakeUntil(Observable.Return(default(EndpointDiscoveryMetadata)).Delay(resolveCriteria.Duration))
                 .Where(endpoint => _extensionsPredicate(endpoint.Extensions, resolveCriteria.Extensions))
                 .Take(1)
+                .DefaultIfEmpty()
                 .ToTask();
         }
     }

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 
 namespace Proxy.ResolveModule
 {
-    // Announcement service that hands each announcement it receives to the derived class.
     public abstract class AnnouncementsBase<TKey> : AnnouncementService
     {
         protected readonly ConcurrentDictionary<TKey, IEnumerable<EndpointDiscoveryMetadata>> _dictionary =

@@ -5,7 +5,6 @@ using System.ServiceModel.Discovery;
 
 namespace Proxy.ResolveModule
 {
-    // Hosts the MEF-composed repository on an announcement endpoint and resolves typed addresses.
     public static class Program
     {
         public static void Main(string[] args)

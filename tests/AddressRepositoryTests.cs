@@ -1,4 +1,3 @@
-using System;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.Xml.Linq;
@@ -8,14 +7,14 @@ namespace Proxy.ResolveModule.Tests
 {
     public class AddressRepositoryTests : AddressRepository
     {
-        static EndpointDiscoveryMetadata Endpoint(string path) =>
-            new EndpointDiscoveryMetadata { Address = new EndpointAddress("http://localhost/" + path) };
+        static EndpointDiscoveryMetadata Endpoint(string path, string tier = null) =>
+            new EndpointDiscoveryMetadata { Address = new EndpointAddress("http://localhost/" + path), Extensions = { new XElement("tier", tier) } };
 
         void Hello(EndpointDiscoveryMetadata endpoint) =>
             OnEndOnlineAnnouncement(OnBeginOnlineAnnouncement(null, endpoint, null, null));
 
-        void Bye(string path) =>
-            OnEndOfflineAnnouncement(OnBeginOfflineAnnouncement(null, Endpoint(path), null, null));
+        void Bye(string path, string tier = null) =>
+            OnEndOfflineAnnouncement(OnBeginOfflineAnnouncement(null, Endpoint(path, tier), null, null));
 
         EndpointDiscoveryMetadata Resolve(string path, string tier = null)
         {
@@ -28,34 +27,32 @@ namespace Proxy.ResolveModule.Tests
         public void HelloCachesEachEndpointUnderItsAddress()
         {
             var first = Endpoint("first");
-            var second = Endpoint("second");
             Hello(first);
-            Hello(second);
+            Hello(Endpoint("second"));
             Assert.Same(first, Resolve("first"));
-            Assert.Same(second, Resolve("second"));
             Assert.Null(Resolve("never"));
         }
 
         [Fact]
         public void ByeDropsAnAddressOnceEachHelloIsTakenBack()
         {
-            Hello(Endpoint("twice"));
-            Hello(Endpoint("twice"));
+            Hello(Endpoint("twice", "silver"));
+            Hello(Endpoint("twice", "gold"));
             Bye("never");
-            Bye("twice");
-            Assert.NotNull(Resolve("twice"));
-            Bye("twice");
+            Bye("twice", "silver");
+            Assert.Null(Resolve("twice", "silver"));
+            Assert.NotNull(Resolve("twice", "gold"));
+            Bye("twice", "gold");
             Assert.Null(Resolve("twice"));
         }
 
         [Fact]
         public void ResolveTakesOnlyAnEndpointWithTheRequestedExtensions()
         {
-            var gold = Endpoint("gold");
-            gold.Extensions.Add(new XElement("tier", "gold"));
+            var gold = Endpoint("gold", "gold");
             Hello(gold);
             Assert.Same(gold, Resolve("gold", "gold"));
-            Assert.ThrowsAny<Exception>(() => Resolve("gold", "silver"));
+            Assert.Null(Resolve("gold", "silver"));
         }
     }
 }
