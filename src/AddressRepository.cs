@@ -55,8 +55,7 @@ namespace Proxy.ResolveModule
             // finding it.
             if (endpointCollection.Count == 0)
             {
-                IEnumerable<EndpointDiscoveryMetadata> endpointCollectionRemoved;
-                _dictionary.TryRemove(endpointDiscoveryMetadata.Address, out endpointCollectionRemoved);
+                _dictionary.TryRemove(endpointDiscoveryMetadata.Address, out _);
             }
         }
 
